@@ -1,0 +1,46 @@
+using Xamarin.Forms;
+using TelvoZo.Droid;
+using Android;
+using Android.App;
+using Android.Graphics;
+using Android.Widget;
+using Android.Views;
+using Android.Content;
+using AndroidHUD;
+
+[assembly: Xamarin.Forms.Dependency(typeof(LoadingService))]
+
+namespace TelvoZo.Droid
+{
+    public class LoadingService : ILoadingService
+    {
+        public LoadingService()
+        {
+        }
+
+        public void Show(string message = "")
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                AndHUD.Shared.Show(Forms.Context, maskType: MaskType.Black);
+            });
+        }
+
+        public void Hide()
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                AndHUD.Shared.Dismiss(Forms.Context);
+            });
+        }
+
+        public void Show(int progress, string message = "Loading")
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                AndHUD.Shared.Show(Forms.Context, progress: progress, maskType: MaskType.Black);
+            });
+
+        }
+    }
+}

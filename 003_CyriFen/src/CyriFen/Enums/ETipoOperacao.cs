@@ -1,0 +1,16 @@
+using System.ComponentModel;
+using System.Runtime.Serialization;
+
+namespace CyriFen.Enums
+{
+    [DataContract]
+    public enum ETipoOperacao
+    {
+        [Description("Coleta")]
+        [DataMember]
+        Coleta = 1,
+        [Description("Venda")]
+        [DataMember]
+        Venda = 2
+    }
+}

@@ -1,0 +1,20 @@
+using System.Runtime.Serialization;
+
+namespace CyriFen
+{
+    [DataContract]
+    public class Permissao
+    {
+        [DataMember]
+        public int Id { get; set; }
+
+        [DataMember]
+        public string Nome { get; set; }
+
+        [DataMember]
+        public bool Removido { get; set; }
+
+        [DataMember]
+        public string Descricao { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace CyriFen
+{
+    [DataContract]
+    public class SetorQuestionarioAvaliacao
+    {
+        [DataMember]
+        public int Id { get; set; }
+
+        [DataMember]
+        public string Nome { get; set; }
+    }
+}
