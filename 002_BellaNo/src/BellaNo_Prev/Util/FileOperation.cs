@@ -22,7 +22,7 @@ namespace BellaNo.Util
             IFolder subFolder = await folder.GetFolderAsync(childPath);
             IFile file = await subFolder.CreateFileAsync(fileName, CreationCollisionOption.ReplaceExisting);
 
-            using (Stream stream = await file.OpenAsync(FileAccess.ReadAndWrite))
+            using (Stream stream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
             {
                 stream.Write(image, 0, image.Length);
             }

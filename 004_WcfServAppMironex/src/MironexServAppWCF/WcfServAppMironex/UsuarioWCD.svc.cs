@@ -114,7 +114,7 @@ namespace Mironex.WCF
             {
                 obj.QuestionarioAvaliacao.Id = Convert.ToInt32(id_questionario_avaliacao);
                 obj.Usuario.Id = Convert.ToInt32(id_usuario);
-                obj.Resposta = (Entities.Enums.EQuestionarioAvaliacaoRespostas)Convert.ToInt16(resposta);
+                obj.Resposta = (CyriFen.Enums.EQuestionarioAvaliacaoRespostas)Convert.ToInt16(resposta);
                 obj.Filial = new Filial { Id = Convert.ToInt32(id_filial) };
                 obj.Foto = imagem;
 
