@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -8,12 +9,11 @@ using System.IO;
 using XLabs.Ioc;
 using XLabs.Platform;
 using XLabs.Platform.Services;
-using XLabs.Platform.Services.Geolocation;
 using XLabs.Platform.Services.Media;
 using Xamarin.Forms.Xaml;
 using TelvoZo.Droid.ServiceMironex;
+using CyriFen.Enums;
 
-using XLabs.Platform.Device;
 using Android.Graphics;
 
 using ProgressRingControl.Forms.Plugin;
@@ -36,6 +36,21 @@ namespace TelvoZo.Droid
 		public int ImagemAtualSave { get; set; }
 		public int RespostasSalvas { get; set; }
 		public List<RespostaQuestionarioAvaliacao> Imagens { get; set; }
+
+		public Avaliacao()
+		{
+			InitializeComponent();
+
+			progressRing = new ProgressRing();
+			Imagens = new List<RespostaQuestionarioAvaliacao>();
+
+			foreach (EQuestionarioAvaliacaoRespostas resposta in Enum.GetValues(typeof(EQuestionarioAvaliacaoRespostas)))
+			{
+				picRespostas.Items.Add(((DescriptionAttribute)typeof(EQuestionarioAvaliacaoRespostas).GetField(resposta.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false)[0]).Description);
+			}
+
+			GetQuestionarioAvaliacaoByGrupoUsuario();
+		}
 
 		private void Salvar()
 		{

@@ -19,6 +19,17 @@ namespace TelvoZo.Droid
         public bool PrimeiraAnalise { get; set; }
         public bool RespostaOK { get; set; }
 
+        public Diario()
+        {
+            InitializeComponent();
+
+            var client = new UsuarioWcd();
+            client.GetFiliaisDiarioColetaByLoginAsync(App.UserLogged.Login);
+            client.GetFiliaisDiarioColetaByLoginCompleted += Client_GetFiliaisDiarioColetaByLoginCompleted;
+            client.GetDiarioColetaAsync();
+            client.GetDiarioColetaCompleted += Client_GetDiarioColetaCompleted;
+        }
+
         private void Client_GetFiliaisDiarioColetaByLoginCompleted(object sender, GetFiliaisDiarioColetaByLoginCompletedEventArgs e)
         {
             Filiais = e.Result.ToList();

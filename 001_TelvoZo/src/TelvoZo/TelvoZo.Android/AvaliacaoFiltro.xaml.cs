@@ -5,8 +5,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Util;
-using Android.Views;
-using Android.Widget;
 using TelvoZo.Droid.ServiceMironex;
 using Xamarin.Forms;
 

@@ -3,8 +3,6 @@ using TelvoZo.Droid;
 using Android;
 using Android.App;
 using Android.Graphics;
-using Android.Widget;
-using Android.Views;
 using Android.Content;
 using AndroidHUD;
 

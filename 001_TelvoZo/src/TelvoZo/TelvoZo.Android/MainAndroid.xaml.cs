@@ -55,14 +55,14 @@ namespace TelvoZo.Droid
                 // Verifica se deve exibir o Questionário de Avaliação para o coletor
                 if (App.IsColetor)
                 {
-                    Client.GetQuestionarioAvaliacaoVisualizaMenuAsync(App.UserLogged.Id.ToString(), ((int)EGrupoUsuario.COLETOR).ToString());
+                    Client.GetQuestionarioAvaliacaoVisualizaMenuAsync(App.UserLogged.Id.ToString(), ((int)EGrupoUsuario.Coletor).ToString());
                     Client.GetQuestionarioAvaliacaoVisualizaMenuCompleted += Client_GetQuestionarioAvaliacaoVisualizaMenuCompleted;
                 }
 
                 // Verifica se deve exibir o Questionário de Avaliação para o auditor
                 if (!VisualizaAvaliacao && App.IsAuditor)
                 {
-                    Client.GetQuestionarioAvaliacaoVisualizaMenuAsync(App.UserLogged.Id.ToString(), ((int)EGrupoUsuario.AUDITOR).ToString());
+                    Client.GetQuestionarioAvaliacaoVisualizaMenuAsync(App.UserLogged.Id.ToString(), ((int)EGrupoUsuario.Auditor).ToString());
                     Client.GetQuestionarioAvaliacaoVisualizaMenuCompleted -= Client_GetQuestionarioAvaliacaoVisualizaMenuCompleted;
                     Client.GetQuestionarioAvaliacaoVisualizaMenuCompleted += Client_GetQuestionarioAvaliacaoVisualizaMenuCompleted;
                 }

@@ -37,7 +37,7 @@ namespace TelvoZo.Droid.ServiceMironex
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("<AreaQuestionarioAvaliacao>k__BackingField", IsNullable = true)]
-        public AreaQuestionarioAvaliacao AreaQuestionarioAvaliacaok__BackingField
+        public AreaQuestionarioAvaliacao AreaQuestionarioAvaliacao
         {
             get
             {
@@ -51,7 +51,7 @@ namespace TelvoZo.Droid.ServiceMironex
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("<DataCriacao>k__BackingField")]
-        public System.DateTime DataCriacaok__BackingField
+        public System.DateTime DataCriacao
         {
             get
             {
@@ -65,7 +65,7 @@ namespace TelvoZo.Droid.ServiceMironex
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("<DataExclusao>k__BackingField")]
-        public System.DateTime DataExclusaok__BackingField
+        public System.DateTime DataExclusao
         {
             get
             {
@@ -79,7 +79,7 @@ namespace TelvoZo.Droid.ServiceMironex
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("<GrupoQuestionarioAvaliacao>k__BackingField", IsNullable = true)]
-        public GrupoQuestionarioAvaliacao GrupoQuestionarioAvaliacaok__BackingField
+        public GrupoQuestionarioAvaliacao GrupoQuestionarioAvaliacao
         {
             get
             {
@@ -93,7 +93,7 @@ namespace TelvoZo.Droid.ServiceMironex
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("<GrupoUsuario>k__BackingField", IsNullable = true)]
-        public GrupoUsuario GrupoUsuariok__BackingField
+        public GrupoUsuario GrupoUsuario
         {
             get
             {
@@ -107,7 +107,7 @@ namespace TelvoZo.Droid.ServiceMironex
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("<Id>k__BackingField")]
-        public int Idk__BackingField
+        public int Id
         {
             get
             {
@@ -121,7 +121,7 @@ namespace TelvoZo.Droid.ServiceMironex
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("<OrdemFake>k__BackingField")]
-        public int OrdemFakek__BackingField
+        public int OrdemFake
         {
             get
             {
@@ -135,7 +135,7 @@ namespace TelvoZo.Droid.ServiceMironex
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("<Ordem>k__BackingField")]
-        public int Ordemk__BackingField
+        public int Ordem
         {
             get
             {
@@ -149,7 +149,7 @@ namespace TelvoZo.Droid.ServiceMironex
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("<Pergunta>k__BackingField", IsNullable = true)]
-        public string Perguntak__BackingField
+        public string Pergunta
         {
             get
             {
@@ -163,7 +163,7 @@ namespace TelvoZo.Droid.ServiceMironex
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("<SetorQuestionarioAvaliacao>k__BackingField", IsNullable = true)]
-        public SetorQuestionarioAvaliacao SetorQuestionarioAvaliacaok__BackingField
+        public SetorQuestionarioAvaliacao SetorQuestionarioAvaliacao
         {
             get
             {
@@ -177,7 +177,7 @@ namespace TelvoZo.Droid.ServiceMironex
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("<UsuarioCriacao>k__BackingField", IsNullable = true)]
-        public Usuario UsuarioCriacaok__BackingField
+        public Usuario UsuarioCriacao
         {
             get
             {
@@ -191,7 +191,7 @@ namespace TelvoZo.Droid.ServiceMironex
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("<UsuarioExclusao>k__BackingField", IsNullable = true)]
-        public Usuario UsuarioExclusaok__BackingField
+        public Usuario UsuarioExclusao
         {
             get
             {

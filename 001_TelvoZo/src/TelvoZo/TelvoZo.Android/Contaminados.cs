@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace TelvoZo.Droid
+{
+    public class Contaminados : ContentPage
+    {
+    }
+}

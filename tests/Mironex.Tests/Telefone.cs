@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using ZXing;
+using ZXing.Common;
+
+namespace Mironex.Tests
+{
+    /// <summary>
+    /// Runs the app on stubs/Launcher (the phone) with the user's touches, against the running service,
+    /// and makes the images the user shows to the scanner and to the camera.
+    /// </summary>
+    public static class Telefone
+    {
+        static readonly string Raiz = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+
+        public static string Usar(params string[] toques)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\"",
+                Path.Combine(Raiz, "stubs/Launcher/bin/Debug/net48/Launcher.exe"), Path.Combine(Raiz, "001_TelvoZo/bin/Debug/net48/TelvoZo.dll")))
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            using (Process launcher = Process.Start(info))
+            {
+                launcher.StandardInput.WriteLine(string.Join("\n", toques));
+                launcher.StandardInput.Close();
+                string saida = launcher.StandardOutput.ReadToEnd();
+                launcher.WaitForExit();
+                return saida;
+            }
+        }
+
+        /// <summary>The screen after the last time the user gave this touch.</summary>
+        public static string Apos(this string saida, string toque)
+        {
+            string tela = saida.Substring(saida.LastIndexOf("> " + toque + "\n") + toque.Length + 3);
+            int proximo = tela.IndexOf("\n> ");
+            return proximo < 0 ? tela : tela.Substring(0, proximo);
+        }
+
+        public static string Entrar(string login)
+        {
+            return string.Format("type entUsuario {0}\ntype entSenha 123\ntap btnEntrar", login);
+        }
+
+        public static string QrCode(string texto)
+        {
+            BarcodeWriter writer = new BarcodeWriter { Format = BarcodeFormat.QR_CODE, Options = new EncodingOptions { Width = 300, Height = 300 } };
+            return Salvar(writer.Write(texto), ImageFormat.Png);
+        }
+
+        public static string Foto(int largura, int altura, ImageFormat formato)
+        {
+            Bitmap foto = new Bitmap(largura, altura);
+            using (Graphics g = Graphics.FromImage(foto))
+            {
+                g.Clear(Color.SteelBlue);
+                g.FillEllipse(Brushes.Orange, 10, 10, largura / 2, altura / 2);
+            }
+            return Salvar(foto, formato);
+        }
+
+        static string Salvar(Bitmap imagem, ImageFormat formato)
+        {
+            string arquivo = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "." + formato.ToString().ToLower());
+            using (imagem)
+            {
+                imagem.Save(arquivo, formato);
+            }
+            return arquivo;
+        }
+    }
+}
