@@ -35,10 +35,15 @@ namespace Mironex.Tests
             }
         }
 
-        /// <summary>The screen after the last time the user gave this touch.</summary>
-        public static string Apos(this string saida, string toque)
+        /// <summary>What the phone showed after the user gave this touch (its first time, or the given time).</summary>
+        public static string Apos(this string saida, string toque, int vez = 1)
         {
-            string tela = saida.Substring(saida.LastIndexOf("> " + toque + "\n") + toque.Length + 3);
+            int inicio = -1;
+            for (int i = 0; i < vez; i++)
+            {
+                inicio = saida.IndexOf("> " + toque + "\n", inicio + 1);
+            }
+            string tela = saida.Substring(inicio + toque.Length + 3);
             int proximo = tela.IndexOf("\n> ");
             return proximo < 0 ? tela : tela.Substring(0, proximo);
         }
