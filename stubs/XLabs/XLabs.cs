@@ -34,7 +34,7 @@ namespace XLabs.Ioc
 
 namespace XLabs.Platform.Services.Media
 {
-    public enum CameraDevice { Rear, Front }
+    public enum CameraDevice { Front }
 
     public class CameraMediaStorageOptions
     {

@@ -235,7 +235,7 @@ public class Binding
     }
 }
 
-public enum Aspect { AspectFit, AspectFill, Fill }
+public enum Aspect { AspectFit }
 
 public class ImageSource
 {
@@ -336,20 +336,18 @@ public struct LayoutOptions
     readonly string name;
     LayoutOptions(string name) { this.name = name; }
     public override string ToString() => name;
-    public static readonly LayoutOptions Start = new LayoutOptions("Start"), Center = new LayoutOptions("Center"),
-        End = new LayoutOptions("End"), Fill = new LayoutOptions("Fill"),
-        StartAndExpand = new LayoutOptions("StartAndExpand"), CenterAndExpand = new LayoutOptions("CenterAndExpand"),
-        EndAndExpand = new LayoutOptions("EndAndExpand"), FillAndExpand = new LayoutOptions("FillAndExpand");
+    public static readonly LayoutOptions Center = new LayoutOptions("Center"),
+        CenterAndExpand = new LayoutOptions("CenterAndExpand"), EndAndExpand = new LayoutOptions("EndAndExpand");
 }
 
-public enum TextAlignment { Start, Center, End }
-[Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
+public enum TextAlignment { Start }
+[Flags] public enum FontAttributes { None = 0, Bold = 1 }
 
 public struct Color
 {
     readonly double r, g, b, a;
     public Color(double r, double g, double b, double a = 1) { this.r = r; this.g = g; this.b = b; this.a = a; }
-    public static readonly Color Red = new Color(1, 0, 0), White = new Color(1, 1, 1), Black = new Color(0, 0, 0);
+    public static readonly Color Red = new Color(1, 0, 0), White = new Color(1, 1, 1);
     public static Color FromHex(string hex) // "#RGB", "#RRGGBB" or "#AARRGGBB"
     {
         var h = hex.TrimStart('#');
