@@ -2,7 +2,7 @@
 //   mono stubs/Launcher/bin/Debug/net48/Launcher.exe <path to TelvoZo.dll>  < commands
 // It runs the app in its own AppDomain (configuration: <app>.dll.config), starts its [Activity(MainLauncher = true)]
 // on one UI thread and, after each step, waits until the app has settled (UI queue empty, no async operation
-// outstanding but the camera waiting for the user; at most 15 s, or $LAUNCHER_TIMEOUT), then prints the screen.
+// outstanding but the camera waiting for the user; at most 15 s), then prints the screen.
 // Input, one command a line (blank lines and lines starting with # are skipped):
 //   tap <name|text>      a view by x:Name, else by its text (Label, Button) or image file: Clicked, Tapped/Command
 //   type <name> <text>   an Entry's new text; then the user leaves it (Unfocused)
@@ -84,7 +84,7 @@ public class Phone : MarshalByRefObject
 
 class Driver
 {
-    static readonly int TimeoutSeconds = int.TryParse(Environment.GetEnvironmentVariable("LAUNCHER_TIMEOUT"), out var t) ? t : 15;
+    const int TimeoutSeconds = 15;
     static readonly object output = new object();
     readonly UiThread ui = new UiThread();
 
