@@ -1,8 +1,12 @@
 using System;
+using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using BellaNo;
 using BellaNo.Util;
+using CyriFen.Enums;
 using Framework.Helpers;
 using Xunit;
 
@@ -32,6 +36,37 @@ namespace Mironex.Tests
             string caminho = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), pasta);
             Assert.Equal(imagem, File.ReadAllBytes(Path.Combine(caminho, "foto.jpg")));
             Directory.Delete(caminho, true);
+
+            await imagem.SaveImage(pasta + ".jpg", " ");
+            caminho = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), pasta + ".jpg");
+            Assert.Equal(imagem, File.ReadAllBytes(caminho));
+            File.Delete(caminho);
+        }
+
+        [Fact]
+        public void SqlServerDb_ConnectFechaAConexaoAnterior()
+        {
+            using (SqlServerDb db = new SqlServerDb())
+            {
+                SqlConnection anterior = db.GetConnection();
+                db.Connect(SqlServerDb.DbMironex);
+                Assert.Equal(ConnectionState.Closed, anterior.State);
+            }
+        }
+
+        [Fact]
+        public void Enums_SerializamPeloDataContract()
+        {
+            foreach (Enum valor in new Enum[] { EGrupoUsuario.Auditor, ETipoMovimento.SaidaEstoque, ETipoOperacao.Venda })
+            {
+                DataContractSerializer serializador = new DataContractSerializer(valor.GetType());
+                using (MemoryStream stream = new MemoryStream())
+                {
+                    serializador.WriteObject(stream, valor);
+                    stream.Position = 0;
+                    Assert.Equal(valor, serializador.ReadObject(stream));
+                }
+            }
         }
 
         [Fact]
@@ -50,6 +85,7 @@ namespace Mironex.Tests
             Assert.Null(dal.SelectByFiltroDetailed(null, "6", null, "2", null));
             Assert.Equal(8, dal.SelectByIdIdGrupo(3, "8").GrupoUsuario.Id);
             Assert.Null(dal.SelectByIdIdGrupo(3, "5"));
+            Assert.Null(dal.SelectByIdIdGrupo(3, null));
         }
 
         [Fact]

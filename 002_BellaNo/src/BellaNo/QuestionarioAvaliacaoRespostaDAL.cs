@@ -44,12 +44,12 @@ namespace BellaNo
                 {
                     string appPath = "c:\\bravinia\\mironex\\imagens";
                     Directory.CreateDirectory(appPath);
-                    string file_name = string.Format("{0}\\{1}.jpg", appPath, DateTime.Now.ToString("yyyyMMddhhmmss"));
+                    string file_name = string.Format("{0}\\{1}_{2}.jpg", appPath, DateTime.Now.ToString("yyyyMMddHHmmss"), Guid.NewGuid().ToString("N"));
 
-                    FileStream fs;
-                    fs = new FileStream(file_name, FileMode.Create, FileAccess.Write);
-                    imagem.CopyTo(fs);
-                    fs.Dispose();
+                    using (FileStream fs = new FileStream(file_name, FileMode.Create, FileAccess.Write))
+                    {
+                        imagem.CopyTo(fs);
+                    }
 
                     return file_name;
                 }

@@ -133,7 +133,7 @@ namespace BellaNo
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             parameters["@login_usuario"] = login.Replace("' ", "");
             if (!ad) {
-                parameters["@senha_usuario"] = Encryption.EncryptMd5(senha.Replace(@" '", ""));
+                parameters["@senha_usuario"] = Encryption.EncryptMd5(senha);
                 query = @"SELECT u.*
 								,rud.id_grupo_usuario
 								,gu.descricao_grupo_usuario
@@ -362,7 +362,7 @@ namespace BellaNo
                         List<Usuario> selectedUsuario = new List<Usuario>();
                         DataTable dataTable = null;
 
-                            string query = @" SELECT u.*
+                            string query = @" SELECT DISTINCT u.*
 											,gu.id_grupo_usuario
 											,gu.descricao_grupo_usuario
 											,gu.nome_grupo_usuario

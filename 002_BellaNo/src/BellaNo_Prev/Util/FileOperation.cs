@@ -19,7 +19,7 @@ namespace BellaNo.Util
                     await folder.CreateFolderAsync(childPath, CreationCollisionOption.ReplaceExisting);
             }
 
-            IFolder subFolder = await folder.GetFolderAsync(childPath);
+            IFolder subFolder = string.IsNullOrEmpty(childPath.Trim()) ? folder : await folder.GetFolderAsync(childPath);
             IFile file = await subFolder.CreateFileAsync(fileName, CreationCollisionOption.ReplaceExisting);
 
             using (Stream stream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))

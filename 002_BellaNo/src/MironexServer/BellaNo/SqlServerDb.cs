@@ -47,6 +47,13 @@ namespace BellaNo
 
         public void Connect(string stringConnection)
         {
+            try
+            {
+                this.Disconnect();
+            }
+            catch
+            {
+            }
             this._connection = new SqlConnection(stringConnection);
             if (this._connection.State != ConnectionState.Open)
             {
@@ -238,7 +245,7 @@ namespace BellaNo
             sqlCommand.Transaction = this._transaction;
             foreach (KeyValuePair<string, object> current in colParams)
             {
-                sqlCommand.Parameters.Add(new SqlParameter(current.Key, current.Value));
+                sqlCommand.Parameters.Add(new SqlParameter(current.Key, current.Value ?? DBNull.Value));
             }
             return sqlCommand.ExecuteReader();
         }

@@ -7,19 +7,19 @@ namespace CyriFen.Enums
     public enum EGrupoUsuario
     {
         [Description("Administrador")]
-        [DataMember]
+        [EnumMember]
         Adm = 1,
         [Description("Coletor")]
-        [DataMember]
+        [EnumMember]
         Coletor = 5,
         [Description("Vendedor")]
-        [DataMember]
+        [EnumMember]
         Vendedor = 6,
         [Description("Institucional")]
-        [DataMember]
+        [EnumMember]
         Institucional = 7,
         [Description("Auditor")]
-        [DataMember]
+        [EnumMember]
         Auditor = 8
     }
 }

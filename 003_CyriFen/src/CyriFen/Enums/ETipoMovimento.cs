@@ -7,11 +7,11 @@ namespace CyriFen.Enums
     public enum ETipoMovimento
     {
         [Description("Entrada")]
-        [DataMember]
+        [EnumMember]
         EntradaEstoque = 1,
 
         [Description("Saida")]
-        [DataMember]
+        [EnumMember]
         SaidaEstoque = 2
     }
 }

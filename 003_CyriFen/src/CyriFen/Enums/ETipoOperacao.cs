@@ -7,10 +7,10 @@ namespace CyriFen.Enums
     public enum ETipoOperacao
     {
         [Description("Coleta")]
-        [DataMember]
+        [EnumMember]
         Coleta = 1,
         [Description("Venda")]
-        [DataMember]
+        [EnumMember]
         Venda = 2
     }
 }
