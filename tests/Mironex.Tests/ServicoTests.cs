@@ -32,6 +32,7 @@ namespace Mironex.Tests
             Assert.Equal(5, usuario.GrupoUsuario.Id);
             Assert.Equal(new[] { 5 }, usuario.PermissaoUsuario.Select(p => p.GrupoUsuario.Id));
             Assert.True(usuario.PermissaoUsuario[0].GrupoUsuario.PermiteBaixaContaminados);
+            Assert.Null(usuario.Senha);
 
             Assert.Equal(0, servico.DoLogin("coletor", "321").Id);
             Assert.Equal(0, servico.DoLogin("ninguem", "123").Id);
@@ -78,6 +79,7 @@ namespace Mironex.Tests
             Assert.True(servico.SalvarRespostasAvaliacaoTemp("3", "2", "8", "2", "", ""));
             Assert.True(servico.SalvarRespostasAvaliacaoComando("INSERT INTO questionario_avaliacao_respostas (id_questionario_avaliacao, id_usuario, id_filial, resposta) VALUES (4, 3, 2, 0)"));
             Assert.False(servico.SalvarRespostasAvaliacaoComando("INSERT INTO tabela_inexistente VALUES (1)"));
+            Assert.False(servico.SalvarRespostasAvaliacaoComando("DELETE FROM questionario_avaliacao_respostas"));
 
             DataTable respostas = Banco.Select("SELECT resposta, foto FROM questionario_avaliacao_respostas WHERE id_questionario_avaliacao = 4 AND id_filial = 2 ORDER BY id");
             Assert.Equal(new object[] { 1, 2, 0 }, respostas.Rows.Cast<DataRow>().Select(r => r["resposta"]));
@@ -93,6 +95,7 @@ namespace Mironex.Tests
 
             string caminho = servico.SalvarRespostasAvaliacaoImagemFileSystem(new MemoryStream(new byte[] { 1, 2, 3 }));
             Assert.NotEqual("", caminho);
+            Assert.NotEqual(caminho, servico.SalvarRespostasAvaliacaoImagemFileSystem(new MemoryStream(new byte[] { 6 })));
             Assert.True(servico.SalvarRespostasAvaliacaoImagemDatabase("5", "1", "2", caminho));
             Assert.Equal(new byte[] { 1, 2, 3 }, Banco.Scalar("SELECT foto FROM questionario_avaliacao_respostas WHERE id_questionario_avaliacao = 5 AND id_filial = 2"));
 
@@ -106,9 +109,10 @@ namespace Mironex.Tests
         public void SalvarRespostasDiarioColeta_UmaEComando()
         {
             Assert.True(servico.SalvarRespostasDiarioColeta("2", "2", "1", "1"));
-            Assert.True(servico.SalvarRespostasDiarioColetaComando("INSERT INTO [dbo].[diario_coleta_respostas] ([id_diario_coleta],[id_usuario],[resposta],[id_filial]) VALUES (1,2,'15,5',1)"));
+            Assert.True(servico.SalvarRespostasDiarioColetaComando("INSERT INTO [dbo].[diario_coleta_respostas] ([id_diario_coleta],[id_usuario],[resposta],[id_filial]) VALUES (1,2,'15,5',1),(1,2,'d''água',1)"));
+            Assert.False(servico.SalvarRespostasDiarioColetaComando("DELETE FROM diario_coleta_respostas"));
 
-            Assert.Equal(new object[] { "15,5", "1" }, Banco.Select("SELECT resposta FROM diario_coleta_respostas WHERE id_usuario = 2 ORDER BY id_diario_coleta").Rows.Cast<DataRow>().Select(r => r["resposta"]));
+            Assert.Equal(new object[] { "1", "15,5", "d'água" }, Banco.Select("SELECT resposta FROM diario_coleta_respostas WHERE id_usuario = 2 ORDER BY id").Rows.Cast<DataRow>().Select(r => r["resposta"]));
         }
     }
 }

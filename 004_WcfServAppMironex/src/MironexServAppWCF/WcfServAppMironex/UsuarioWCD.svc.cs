@@ -33,6 +33,7 @@ namespace Mironex.WCF
 
                     if (user.Senha == Framework.Helpers.Encryption.EncryptMd5(senha))
                     {
+                        user.Senha = null;
                         permissao = new GrupoUsuarioDAL().SelectByLoginUsuario(login);
                         if (permissao.Count > 0)
                         {
@@ -231,12 +232,12 @@ namespace Mironex.WCF
 
         public bool SalvarRespostasAvaliacaoComando(string cmd)
         {
-            return new QuestionarioAvaliacaoRespostaDAL().InsertOrUpdateDefault(cmd);
+            return new QuestionarioAvaliacaoRespostaDAL().InsertOrUpdateDefault(cmd, "questionario_avaliacao_respostas");
         }
 
         public bool SalvarRespostasDiarioColetaComando(string cmd)
         {
-            return new DiarioColetaDAL().InsertOrUpdateDefault(cmd);
+            return new DiarioColetaDAL().InsertOrUpdateDefault(cmd, "diario_coleta_respostas");
         }
 
 
