@@ -98,6 +98,51 @@ namespace Mironex.Tests
             Assert.Contains("ALERT Diário de Coleta: Favor preencher todos os itens.", saida.Apos("tap btnSalvar"));
             Assert.Contains("Obrigado por responder nosso questionário.", saida.Apos("tap btnSalvar", 2));
             Assert.Equal(new object[] { "12,5", "1" }, Banco.Select("SELECT resposta FROM diario_coleta_respostas WHERE id_usuario = 1 AND id_filial = 2 ORDER BY id_diario_coleta").Rows.Cast<DataRow>().Select(r => r["resposta"]));
+
+            string antesDaFilial = Telefone.Usar(Telefone.Entrar("coletor"), "choose Diário de Coleta", "type entRespostas 7", "pick picFilial Filial Centro",
+                "tap btnProximo", "pick picRespostas Não", "tap btnSalvar");
+            Assert.Contains("Obrigado por responder nosso questionário.", antesDaFilial.Apos("tap btnSalvar"));
+            Assert.Equal(new object[] { "7", "0" }, Banco.Select("SELECT resposta FROM diario_coleta_respostas WHERE id_usuario = 1 AND id_filial = 1 ORDER BY id_diario_coleta").Rows.Cast<DataRow>().Select(r => r["resposta"]));
+        }
+
+        [Fact]
+        public void QuestionarioDeAvaliacao_FiltroSemEscolhasAntigas()
+        {
+            string saida = Telefone.Usar(Telefone.Entrar("auditor"), "choose Questionário de Avaliação", "pick picFilial Filial Norte",
+                "pick picArea Produção", "pick picSetor Estoque", "pick picGrupo Segurança", "pick picArea Administrativo", "tap btnProximo",
+                "tap btnCancelar", "choose Sair", Telefone.Entrar("coletor"), "choose Questionário de Avaliação", "pick picFilial Filial Norte", "tap btnProximo");
+
+            Assert.Contains("Label lblPergunta \"Os documentos estão arquivados?\"", saida.Apos("tap btnProximo"));
+            Assert.Contains("Label lblPergunta \"A peça está identificada?\"", saida.Apos("tap btnProximo", 2));
+        }
+
+        [Fact]
+        public void FalhasDoServico_AvisadasSemDerrubarOApp()
+        {
+            string semDiario;
+            using (ServicoComFalhas servico = new ServicoComFalhas("GetDiarioColeta"))
+            {
+                semDiario = Telefone.UsarApp(Telefone.AppApontadoPara(servico.Url), Telefone.Entrar("coletor"));
+            }
+            Assert.DoesNotContain("EXCEPTION", semDiario);
+            Assert.Contains(Menu + "[\"Coleta\", \"Baixar Contaminado\", \"Questionário de Avaliação\", \"Sair\"]", semDiario.Apos("tap btnEntrar"));
+
+            using (ServicoComFalhas servico = new ServicoComFalhas("AtualizaMovimentacao", "SalvarRespostasAvaliacao", "SalvarRespostasDiarioColetaComando"))
+            {
+                string app = Telefone.AppApontadoPara(servico.Url);
+                string qr = Telefone.QrCode("Filial=1&&Peca=300&&NumeroOS=OS-FALHA");
+                string coletor = Telefone.UsarApp(app, Telefone.Entrar("coletor"), "choose Coleta", "scan " + qr, "tap OK", "tap btnColeta", "scan " + qr,
+                    "tap OK", "choose Diário de Coleta", "pick picFilial Filial Centro", "type entRespostas 3", "tap btnProximo", "pick picRespostas Sim", "tap btnSalvar");
+                string auditor = Telefone.UsarApp(app, Telefone.Entrar("auditor"), "choose Questionário de Avaliação", "pick picFilial Filial Centro",
+                    "pick picArea Produção", "pick picSetor Estoque", "pick picGrupo Segurança", "tap btnProximo",
+                    "pick picRespostas Sim", "tap btnProximo", "pick picRespostas Não", "tap btnSalvar");
+
+                Assert.DoesNotContain("EXCEPTION", coletor + auditor);
+                Assert.StartsWith("PAGE ContentPage \"Atenção\"", coletor.Apos("scan " + qr));
+                Assert.StartsWith("PAGE ContentPage \"Atenção\"", coletor.Apos("scan " + qr, 2));
+                Assert.Contains("Não foi possível salvar as respostas.", coletor.Apos("tap btnSalvar"));
+                Assert.Contains("Não foi possível salvar as respostas.", auditor.Apos("tap btnSalvar"));
+            }
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -18,8 +19,13 @@ namespace Mironex.Tests
 
         public static string Usar(params string[] toques)
         {
+            return UsarApp(Path.Combine(Raiz, "001_TelvoZo/bin/Debug/net48/TelvoZo.dll"), toques);
+        }
+
+        public static string UsarApp(string app, params string[] toques)
+        {
             ProcessStartInfo info = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\"",
-                Path.Combine(Raiz, "stubs/Launcher/bin/Debug/net48/Launcher.exe"), Path.Combine(Raiz, "001_TelvoZo/bin/Debug/net48/TelvoZo.dll")))
+                Path.Combine(Raiz, "stubs/Launcher/bin/Debug/net48/Launcher.exe"), app))
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
@@ -46,6 +52,21 @@ namespace Mironex.Tests
             string tela = saida.Substring(inicio + toque.Length + 3);
             int proximo = tela.IndexOf("\n> ");
             return proximo < 0 ? tela : tela.Substring(0, proximo);
+        }
+
+        /// <summary>A copy of the built app whose setting ServiceMironexUrl points at the given address.</summary>
+        public static string AppApontadoPara(string url)
+        {
+            string origem = Path.Combine(Raiz, "001_TelvoZo/bin/Debug/net48");
+            string pasta = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(pasta);
+            foreach (string arquivo in Directory.GetFiles(origem))
+            {
+                File.Copy(arquivo, Path.Combine(pasta, Path.GetFileName(arquivo)));
+            }
+            string config = Path.Combine(pasta, "TelvoZo.dll.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace(ConfigurationManager.AppSettings["UsuarioWcd"], url));
+            return Path.Combine(pasta, "TelvoZo.dll");
         }
 
         public static string Entrar(string login)

@@ -65,6 +65,7 @@ namespace TelvoZo.Droid
 
 			UsuarioWcd service = new UsuarioWcd();
 			RespostasSalvas = 0;
+			RespostaOK = true;
 
 			try
 			{
@@ -92,8 +93,10 @@ namespace TelvoZo.Droid
 		void Client_SalvarRespostasAvaliacaoCompleted (object sender, SalvarRespostasAvaliacaoCompletedEventArgs e)
 		{
 			RespostasSalvas++;
+			RespostaOK = RespostaOK && e.Error == null && e.SalvarRespostasAvaliacaoResult;
 			progressRing.Progress = (double)RespostasSalvas / Respostas.Count;
-			grdAvaliacao.Children.Add(progressRing);
+			if (!grdAvaliacao.Children.Contains(progressRing))
+				grdAvaliacao.Children.Add(progressRing);
 			Grid.SetRow (progressRing, 3);
 			Grid.SetColumn (progressRing, 0);
 			Grid.SetColumnSpan (progressRing, 4);
@@ -102,7 +105,7 @@ namespace TelvoZo.Droid
 			{
 				ainLoading.IsVisible = false;
 				progressRing.IsVisible = false;
-				Application.Current.MainPage = App.ShowMessage("Obrigado por responder nosso questionário.", true);
+				Application.Current.MainPage = App.ShowMessage(RespostaOK ? "Obrigado por responder nosso questionário." : "Não foi possível salvar as respostas. Tente novamente.", RespostaOK);
 			}
 		}
 
@@ -289,7 +292,7 @@ namespace TelvoZo.Droid
 						DefaultCamera = CameraDevice.Front,
 						SaveMediaOnCapture = false,
 						Directory = "TelvoZo_Document",
-						Name = string.Format("TelvoZo_{0}_{1}_{2}_{3}", questionarioAvaliacao.Id, App.UserLogged.Id, App.SelectedFilial.Id, DateTime.Now.ToString("yyyyMMddhhmmss")),
+						Name = string.Format("TelvoZo_{0}_{1}_{2}_{3}", questionarioAvaliacao.Id, App.UserLogged.Id, App.SelectedFilial.Id, DateTime.Now.ToString("yyyyMMddHHmmss")),
 						MaxPixelDimension = 800,
 						PercentQuality = 20
 					};

@@ -32,6 +32,12 @@ namespace TelvoZo.Droid
 
         private void Client_GetFiliaisDiarioColetaByLoginCompleted(object sender, GetFiliaisDiarioColetaByLoginCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                DisplayAlert("Diário de Coleta", e.Error.Message, "OK");
+                return;
+            }
+
             Filiais = e.Result.ToList();
             picFilial.ItemsSource = Filiais;
         }
@@ -49,8 +55,9 @@ namespace TelvoZo.Droid
                     this.SetAnswer(this.QuestaoAtual);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DisplayAlert("Diário de Coleta", ex.Message, "OK");
             }
         }
 
@@ -65,9 +72,9 @@ namespace TelvoZo.Droid
             this.Respostas = new List<RespostaDiarioColeta>();
             this.PrimeiraAnalise = true;
 
-            if (e.Result == null || e.Result.Length == 0)
+            if (e.Error != null || e.Result == null || e.Result.Length == 0)
             {
-                DisplayAlert("Diário de Coleta", "Lista de resíduos não definido", "OK");
+                DisplayAlert("Diário de Coleta", e.Error != null ? e.Error.Message : "Lista de resíduos não definido", "OK");
             }
             else
             {
@@ -129,7 +136,7 @@ namespace TelvoZo.Droid
 
             resposta.id_diario_coleta = id_diario_coleta;
             resposta.id_usuario = App.UserLogged.Id;
-            resposta.id_filial = this.SelectedFilial.Id;
+            resposta.id_filial = this.SelectedFilial == null ? 0 : this.SelectedFilial.Id;
             resposta.tipo_resposta = questao.TipoResposta;
 
             switch (questao.TipoResposta)
@@ -279,7 +286,8 @@ namespace TelvoZo.Droid
 
         private void Client_SalvarRespostasDiarioColetaComandoCompleted(object sender, SalvarRespostasDiarioColetaComandoCompletedEventArgs e)
         {
-            Application.Current.MainPage = App.ShowMessage("Obrigado por responder nosso questionário.", true);
+            this.RespostaOK = e.Error == null && e.SalvarRespostasDiarioColetaComandoResult;
+            Application.Current.MainPage = App.ShowMessage(this.RespostaOK ? "Obrigado por responder nosso questionário." : "Não foi possível salvar as respostas. Tente novamente.", this.RespostaOK);
         }
 
         private void Client_SalvarRespostasDiarioColetaCompleted(object sender, SalvarRespostasDiarioColetaCompletedEventArgs e)

@@ -35,6 +35,9 @@ namespace TelvoZo.Droid
                 SelectedSetor = new SetorQuestionarioAvaliacao();
                 GruposLocal = new List<GrupoQuestionarioAvaliacao>();
                 SelectedGrupo = new GrupoQuestionarioAvaliacao();
+                App.SelectedArea = null;
+                App.SelectedSetor = null;
+                App.SelectedGrupo = null;
 
                 //binding
                 UsuarioWcd client = new UsuarioWcd();
@@ -70,7 +73,7 @@ namespace TelvoZo.Droid
 
                 if (App.Questoes.Any(a => a.AreaQuestionarioAvaliacao != null && a.AreaQuestionarioAvaliacao.Id > 0))
                 {
-                    AreasLocal = App.Questoes.Select(q => q.AreaQuestionarioAvaliacao).Where(a => a.Id > 0).GroupBy(a => a.Id).Select(a => a.First()).ToList();
+                    AreasLocal = App.Questoes.Select(q => q.AreaQuestionarioAvaliacao).Where(a => a != null && a.Id > 0).GroupBy(a => a.Id).Select(a => a.First()).ToList();
 
                     picArea.IsVisible = true;
                     picSetor.IsVisible = picGrupo.IsVisible = false;
@@ -117,6 +120,11 @@ namespace TelvoZo.Droid
                     SelectedArea = AreasLocal.Where(f => f.Nome == nome).FirstOrDefault();
 
                     App.SelectedArea = SelectedArea;
+                    SelectedSetor = new SetorQuestionarioAvaliacao();
+                    App.SelectedSetor = null;
+                    SelectedGrupo = new GrupoQuestionarioAvaliacao();
+                    App.SelectedGrupo = null;
+                    GruposLocal = new List<GrupoQuestionarioAvaliacao>();
 
                     if (App.Questoes.Any(a => a.SetorQuestionarioAvaliacao != null && a.AreaQuestionarioAvaliacao != null && a.AreaQuestionarioAvaliacao.Id == SelectedArea.Id))
                     {
@@ -155,6 +163,8 @@ namespace TelvoZo.Droid
                     SelectedSetor = SetorsLocal.Where(f => f.Nome == nome).FirstOrDefault();
 
                     App.SelectedSetor = SelectedSetor;
+                    SelectedGrupo = new GrupoQuestionarioAvaliacao();
+                    App.SelectedGrupo = null;
 
                     if (App.Questoes.Any(a => a.GrupoQuestionarioAvaliacao != null && a.SetorQuestionarioAvaliacao != null && a.SetorQuestionarioAvaliacao.Id == SelectedSetor.Id))
                     {

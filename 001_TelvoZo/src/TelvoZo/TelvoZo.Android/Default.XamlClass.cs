@@ -226,11 +226,11 @@ namespace TelvoZo.Droid
                     scanPage.IsBusy = false;
 
                     App.ShowModal = true;
-                    App.Success = e.Result.Contains("sucesso");
+                    App.Success = e.Error == null && e.Result.Contains("sucesso");
 
                     if (App.Clicked)
                     {
-                        Application.Current.MainPage = App.ShowMessage(e.Result, App.Success);
+                        Application.Current.MainPage = App.ShowMessage(e.Error == null ? e.Result : e.Error.Message, App.Success);
                     }
                 });
             }
@@ -291,7 +291,7 @@ namespace TelvoZo.Droid
                     break;
                 default:
                     grdDefault.ColumnDefinitions[0].Width = new GridLength(80);
-                    grdDefault.ColumnDefinitions[1].Width = new GridLength(80);
+                    grdDefault.ColumnDefinitions[1].Width = new GridLength(App.PermiteDescarteContaminados ? 80 : 0);
                     grdDefault.ColumnDefinitions[2].Width = new GridLength(80);
                     grdDefault.ColumnDefinitions[3].Width = new GridLength(80);
                     break;

@@ -20,7 +20,7 @@ namespace TelvoZo.Droid
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                AndHUD.Shared.Show(Forms.Context, maskType: MaskType.Black);
+                AndHUD.Shared.Show(Forms.Context, message, maskType: MaskType.Black);
             });
         }
 
@@ -36,7 +36,7 @@ namespace TelvoZo.Droid
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                AndHUD.Shared.Show(Forms.Context, progress: progress, maskType: MaskType.Black);
+                AndHUD.Shared.Show(Forms.Context, message, progress, MaskType.Black);
             });
 
         }

@@ -92,7 +92,7 @@ namespace TelvoZo.Droid
 			}
 			catch (Exception)
 			{
-				return;
+				throw;
 			}
 		}
 

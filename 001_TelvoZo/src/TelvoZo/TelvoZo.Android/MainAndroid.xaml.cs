@@ -83,8 +83,9 @@ namespace TelvoZo.Droid
 
                 Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(Default)));
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DisplayAlert("", ex.Message, "OK");
             }
         }
 
@@ -92,7 +93,7 @@ namespace TelvoZo.Droid
         {
             try
             {
-                if (e.Result != null)
+                if (e.Error == null && e.Result != null)
                 {
                     if (e.Result.Count() > 0)
                     {
@@ -182,8 +183,9 @@ namespace TelvoZo.Droid
                     IsPresented = false;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("", ex.Message, "OK");
             }
         }
         #endregion
@@ -375,8 +377,8 @@ namespace TelvoZo.Droid
 
                 IsBusy = false;
 
-                App.Success = e.Result.Contains("sucesso");// serve caso precise saber o sucesso
-                Application.Current.MainPage = App.ShowMessage(e.Result, App.Success);
+                App.Success = e.Error == null && e.Result.Contains("sucesso");// serve caso precise saber o sucesso
+                Application.Current.MainPage = App.ShowMessage(e.Error == null ? e.Result : e.Error.Message, App.Success);
             });
         }
 
