@@ -33,12 +33,13 @@ namespace Mironex.Tests
 
             await imagem.SaveImage("foto.jpg", pasta);
 
-            string caminho = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), pasta);
+            string raiz = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            string caminho = Path.Combine(raiz, pasta);
             Assert.Equal(imagem, File.ReadAllBytes(Path.Combine(caminho, "foto.jpg")));
             Directory.Delete(caminho, true);
 
             await imagem.SaveImage(pasta + ".jpg", " ");
-            caminho = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), pasta + ".jpg");
+            caminho = Path.Combine(raiz, pasta + ".jpg");
             Assert.Equal(imagem, File.ReadAllBytes(caminho));
             File.Delete(caminho);
         }

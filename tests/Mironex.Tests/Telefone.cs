@@ -16,10 +16,11 @@ namespace Mironex.Tests
     public static class Telefone
     {
         static readonly string Raiz = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+        static readonly string PastaDoApp = Path.Combine(Raiz, "001_TelvoZo/bin/Debug/net48");
 
         public static string Usar(params string[] toques)
         {
-            return UsarApp(Path.Combine(Raiz, "001_TelvoZo/bin/Debug/net48/TelvoZo.dll"), toques);
+            return UsarApp(Path.Combine(PastaDoApp, "TelvoZo.dll"), toques);
         }
 
         public static string UsarApp(string app, params string[] toques)
@@ -57,10 +58,9 @@ namespace Mironex.Tests
         /// <summary>A copy of the built app whose setting ServiceMironexUrl points at the given address.</summary>
         public static string AppApontadoPara(string url)
         {
-            string origem = Path.Combine(Raiz, "001_TelvoZo/bin/Debug/net48");
             string pasta = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(pasta);
-            foreach (string arquivo in Directory.GetFiles(origem))
+            foreach (string arquivo in Directory.GetFiles(PastaDoApp))
             {
                 File.Copy(arquivo, Path.Combine(pasta, Path.GetFileName(arquivo)));
             }
