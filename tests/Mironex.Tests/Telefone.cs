@@ -16,7 +16,7 @@ namespace Mironex.Tests
     public static class Telefone
     {
         static readonly string Raiz = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
-        static readonly string PastaDoApp = Path.Combine(Raiz, "001_TelvoZo/bin/Debug/net48");
+        static readonly string PastaDoApp = Path.Combine(Raiz, "TelvoZo.Droid/bin/Debug/net48");
 
         public static string Usar(params string[] toques)
         {
