@@ -46,22 +46,22 @@ namespace Mironex.Tests
         [Fact]
         public void Coleta_PeloMenuEPeloBotao()
         {
-            EscanearPeloMenuEPeloBotao("coletor", "Coleta", "btnColeta", "OS-A3");
-            AssertMovimentos("OS-A3", false, 1, 1);
+            EscanearPeloMenuEPeloBotao("coletor", "Coleta", "btnColeta", "OS-COLETA");
+            AssertMovimentos("OS-COLETA", false, 1, 1);
         }
 
         [Fact]
         public void BaixaDeContaminado_PeloMenuEPeloBotao()
         {
-            EscanearPeloMenuEPeloBotao("coletor", "Baixar Contaminado", "btnContaminado", "OS-A4");
-            AssertMovimentos("OS-A4", true, 1, 2);
+            EscanearPeloMenuEPeloBotao("coletor", "Baixar Contaminado", "btnContaminado", "OS-CONTAMINADO");
+            AssertMovimentos("OS-CONTAMINADO", true, 1, 2);
         }
 
         [Fact]
         public void Venda_PeloMenuEPeloBotao()
         {
-            EscanearPeloMenuEPeloBotao("vendedor", "Venda", "btnVenda", "OS-A5");
-            AssertMovimentos("OS-A5", false, 2, 2);
+            EscanearPeloMenuEPeloBotao("vendedor", "Venda", "btnVenda", "OS-VENDA");
+            AssertMovimentos("OS-VENDA", false, 2, 2);
         }
 
         [Fact]

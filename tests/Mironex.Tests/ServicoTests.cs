@@ -49,8 +49,8 @@ namespace Mironex.Tests
         [Fact]
         public void AtualizaMovimentacao_RegistraOuRecusa()
         {
-            Assert.Contains("sucesso", servico.AtualizaMovimentacao("Filial=2&&Peca=41&&NumeroOS=OS-S4", "False", "1", "True"));
-            DataRow mov = Banco.Select("SELECT * FROM movimentacao_estoque WHERE numero_os = 'OS-S4'").Rows.Cast<DataRow>().Single();
+            Assert.Contains("sucesso", servico.AtualizaMovimentacao("Filial=2&&Peca=41&&NumeroOS=OS-SERVICO", "False", "1", "True"));
+            DataRow mov = Banco.Select("SELECT * FROM movimentacao_estoque WHERE numero_os = 'OS-SERVICO'").Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { 2, 41, 1, true, (int)ETipoOperacao.Coleta, (int)ETipoMovimento.SaidaEstoque },
                 new[] { mov["id_filial"], mov["id_peca"], mov["id_usuario"], mov["is_contaminado"], mov["id_tipo_operacao"], mov["id_tipo_movimento"] });
 
@@ -99,8 +99,8 @@ namespace Mironex.Tests
             Assert.True(servico.SalvarRespostasAvaliacaoImagemDatabase("5", "1", "2", caminho));
             Assert.Equal(new byte[] { 1, 2, 3 }, Banco.Scalar("SELECT foto FROM questionario_avaliacao_respostas WHERE id_questionario_avaliacao = 5 AND id_filial = 2"));
 
-            caminho = servico.SalvarRespostasAvaliacaoImagemFileSystemBytes(new byte[] { 4, 5 }, "foto_s12");
-            Assert.EndsWith("foto_s12.jpg", caminho);
+            caminho = servico.SalvarRespostasAvaliacaoImagemFileSystemBytes(new byte[] { 4, 5 }, "foto_bytes");
+            Assert.EndsWith("foto_bytes.jpg", caminho);
             Assert.True(servico.SalvarRespostasAvaliacaoImagemDatabase("5", "1", "2", caminho));
             Assert.Equal(new byte[] { 4, 5 }, Banco.Scalar("SELECT foto FROM questionario_avaliacao_respostas WHERE id_questionario_avaliacao = 5 AND id_filial = 2"));
         }
