@@ -234,15 +234,15 @@ namespace TelvoZo.Droid
 
                 Respostas.RemoveAll(r => r.id_diario_coleta == questao.Id);
 
-                var repostaSalva = new RespostaDiarioColeta();
+                var respostaSalva = new RespostaDiarioColeta();
 
-                repostaSalva.id_diario_coleta = resposta.id_diario_coleta;
-                repostaSalva.id_usuario = resposta.id_usuario;
-                repostaSalva.id_filial = SelectedFilial.Id;
-                repostaSalva.resposta = resposta.resposta;
-                repostaSalva.tipo_resposta = resposta.tipo_resposta;
+                respostaSalva.id_diario_coleta = resposta.id_diario_coleta;
+                respostaSalva.id_usuario = resposta.id_usuario;
+                respostaSalva.id_filial = SelectedFilial.Id;
+                respostaSalva.resposta = resposta.resposta;
+                respostaSalva.tipo_resposta = resposta.tipo_resposta;
 
-                Respostas.Add(repostaSalva);
+                Respostas.Add(respostaSalva);
             }
         }
 
