@@ -121,7 +121,7 @@ namespace BellaNo
 
                         if (table != null && table.Rows.Count > 0)
                         {
-                            DataRow row = (DataRow)table.Rows[0];
+                            DataRow row = table.Rows[0];
                             ListObject = new GrupoUsuario
                             {
                                 Id = Convert.ToInt32(row["id_grupo_usuario"]),

@@ -69,7 +69,7 @@ namespace BellaNo
                 {
                     try
                     {
-                        return Convert.ToBoolean(DB.ExecuteScalar(string.Format(@"SELECT dbo.Usp_QuestionarioAvaliacaoDAL_VisualizaMenu(@id_usuario, @id_grupo_usuario)"), prms, System.Data.CommandType.Text));
+                        return Convert.ToBoolean(DB.ExecuteScalar(@"SELECT dbo.Usp_QuestionarioAvaliacaoDAL_VisualizaMenu(@id_usuario, @id_grupo_usuario)", prms, System.Data.CommandType.Text));
                     }
                     catch (Exception)
                     {

@@ -80,9 +80,7 @@ namespace Mironex.WCF
                 obj.NumeroOS = dic["NumeroOS"];
                 obj.Contaminado = Convert.ToBoolean(contaminado);
 
-                string retorno = new BaixaInstitutoDAL().AtualizaMovimentacao(obj);
-
-                return retorno;
+                return new BaixaInstitutoDAL().AtualizaMovimentacao(obj);
             }
             catch (Exception ex)
             {
@@ -246,8 +244,6 @@ namespace Mironex.WCF
         {
             try
             {
-                QuestionarioAvaliacaoResposta obj = new QuestionarioAvaliacaoResposta();
-
                 return new QuestionarioAvaliacaoRespostaDAL().SalvarImagemFileSystem(imagem);
             }
             catch (Exception ex)
@@ -261,8 +257,6 @@ namespace Mironex.WCF
         {
             try
             {
-                QuestionarioAvaliacaoResposta obj = new QuestionarioAvaliacaoResposta();
-
                 return new QuestionarioAvaliacaoRespostaDAL().SalvarImagemFileSystem(imagem, nome_arquivo);
             }
             catch (Exception ex)

@@ -220,9 +220,7 @@ namespace TelvoZo.Droid
 			
 			picFilial.IsEnabled = (ordem == 1);
 
-			int answer = GetAnswer(ordem);
-			
-			picRespostas.SelectedIndex = answer;
+			picRespostas.SelectedIndex = GetAnswer(ordem);
 			
 		}
 		
@@ -230,9 +228,7 @@ namespace TelvoZo.Droid
 		{
 			int id_questionario_avaliacao = Questoes.Where(q => q.OrdemFake == ordem).LastOrDefault().Id;
 			
-			int ResponseID = Respostas.Where(r => r.id_questionario_avaliacao == id_questionario_avaliacao).LastOrDefault().resposta;
-			
-			return ResponseID;
+			return Respostas.Where(r => r.id_questionario_avaliacao == id_questionario_avaliacao).LastOrDefault().resposta;
 		}
 		
 		private void SetAnswer(int ordem)
@@ -252,8 +248,7 @@ namespace TelvoZo.Droid
 				
 				if (Imagens.Any(i => i.id_questionario_avaliacao == id_questionario_avaliacao))
 				{
-					Byte[] foto = Imagens.Where(i => i.id_questionario_avaliacao == id_questionario_avaliacao).First().bFoto;
-					item.bFoto = foto;
+					item.bFoto = Imagens.Where(i => i.id_questionario_avaliacao == id_questionario_avaliacao).First().bFoto;
 				}
 				
 				Respostas.Add(item);
@@ -281,7 +276,7 @@ namespace TelvoZo.Droid
 			Application.Current.MainPage = new MainAndroid();
 		}
 		
-		private async void AbriCamera()
+		private async void AbrirCamera()
 		{
 			try
 			{
@@ -320,16 +315,12 @@ namespace TelvoZo.Droid
 					
 						using (MemoryStream stream = new MemoryStream())
 						{
-							Bitmap.CompressFormat format = Bitmap.CompressFormat.Jpeg;
-
-							bitmap.Compress(format, 40, stream);
+							bitmap.Compress(Bitmap.CompressFormat.Jpeg, 40, stream);
 							ImagemByte = stream.ToArray();
 						}
 						
-						string file_path = options.Name;
-                        
 						Imagens.RemoveAll(i => i.id_questionario_avaliacao == questionarioAvaliacao.Id);
-						Imagens.Add(new RespostaQuestionarioAvaliacao(){id_questionario_avaliacao = questionarioAvaliacao.Id, bFoto = ImagemByte, file_name = file_path});
+						Imagens.Add(new RespostaQuestionarioAvaliacao(){id_questionario_avaliacao = questionarioAvaliacao.Id, bFoto = ImagemByte, file_name = options.Name});
 						
 						SetAnswer(QuestaoAtual);	
 					}
@@ -369,12 +360,12 @@ namespace TelvoZo.Droid
 		
 		void TapGestureRecognizerFoto_Tapped (object sender, EventArgs e)
 		{
-			AbriCamera();
+			AbrirCamera();
 		}
 		
 		void picFilial_SelectedIndexChanged (object sender, EventArgs e)
 		{
-			foreach(QuestionarioAvaliacao questao in (List<QuestionarioAvaliacao>)Questoes)
+			foreach(QuestionarioAvaliacao questao in Questoes)
 			{
 				RespostaQuestionarioAvaliacao item = Respostas.Where(r => r.id_questionario_avaliacao == questao.Id).FirstOrDefault();
 

@@ -42,9 +42,6 @@ namespace TelvoZo.Droid
 
 		void LoginAssincrono()
 		{
-			var entUsuario = this.FindByName<Entry>("entUsuario");
-			var entSenha = this.FindByName<Entry>("entSenha");
-
 			try
 			{
 				if (string.IsNullOrEmpty(entUsuario.Text) || string.IsNullOrEmpty(entSenha.Text))

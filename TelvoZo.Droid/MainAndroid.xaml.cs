@@ -81,7 +81,7 @@ namespace TelvoZo.Droid
                 navigationDrawerList.IsVisible = true;
                 navigationDrawerList.SelectedItem = null;
 
-                Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(Default)));
+                Detail = new NavigationPage(new Default());
             }
             catch (Exception ex)
             {
@@ -194,7 +194,7 @@ namespace TelvoZo.Droid
        
         private async void ShowAvaliacao()
         {
-            Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(AvaliacaoFiltro)));
+            Detail = new NavigationPage(new AvaliacaoFiltro());
         }
 
         private async void GetColeta(Type page)
@@ -217,7 +217,7 @@ namespace TelvoZo.Droid
 
                     scanPage = new ZXing.Net.Mobile.Forms.ZXingScannerPage(options, LayoutCancelarCaptura(page));
 
-                    scanPage.DefaultOverlayTopText = $"";
+                    scanPage.DefaultOverlayTopText = "";
                     scanPage.DefaultOverlayBottomText = "Aguardando identificação do QR Code";
 
                     scanPage.Title = "Iniciando coleta...";
@@ -232,7 +232,7 @@ namespace TelvoZo.Droid
                         scanPage.IsScanning = false;
 
                         TelvoZo.Droid.ServiceMironex.UsuarioWcd Instituto = new ServiceMironex.UsuarioWcd();
-                        Instituto.AtualizaMovimentacaoAsync(result.Text.ToString(), Boolean.FalseString, App.UserLogged.Id.ToString(), Boolean.FalseString);
+                        Instituto.AtualizaMovimentacaoAsync(result.Text, Boolean.FalseString, App.UserLogged.Id.ToString(), Boolean.FalseString);
                         Instituto.AtualizaMovimentacaoCompleted += Instituto_AtualizaMovimentacaoCompleted;
                     };
 
@@ -276,7 +276,7 @@ namespace TelvoZo.Droid
                     };
                     scanPage = new ZXing.Net.Mobile.Forms.ZXingScannerPage(options, LayoutCancelarCaptura(page));
 
-                    scanPage.DefaultOverlayTopText = $"";
+                    scanPage.DefaultOverlayTopText = "";
                     scanPage.DefaultOverlayBottomText = "Aguardando identificação do QR Code";
 
                     scanPage.Title = "Descartando peça contaminada...";
@@ -291,7 +291,7 @@ namespace TelvoZo.Droid
                         scanPage.IsScanning = false;
 
                         TelvoZo.Droid.ServiceMironex.UsuarioWcd Instituto = new ServiceMironex.UsuarioWcd();
-                        Instituto.AtualizaMovimentacaoAsync(result.Text.ToString(), Boolean.FalseString, App.UserLogged.Id.ToString(), Boolean.TrueString);
+                        Instituto.AtualizaMovimentacaoAsync(result.Text, Boolean.FalseString, App.UserLogged.Id.ToString(), Boolean.TrueString);
                         Instituto.AtualizaMovimentacaoCompleted += Instituto_AtualizaMovimentacaoCompleted;
                     };
 
@@ -332,7 +332,7 @@ namespace TelvoZo.Droid
                     };
                     scanPage = new ZXing.Net.Mobile.Forms.ZXingScannerPage(options, LayoutCancelarCaptura(page));
 
-                    scanPage.DefaultOverlayTopText = $"";
+                    scanPage.DefaultOverlayTopText = "";
                     scanPage.DefaultOverlayBottomText = "Aguardando identificação do QR Code";
 
                     scanPage.Title = "Confirmando venda...";
@@ -347,7 +347,7 @@ namespace TelvoZo.Droid
                         scanPage.IsScanning = false;
 
                         TelvoZo.Droid.ServiceMironex.UsuarioWcd Instituto = new ServiceMironex.UsuarioWcd();
-                        Instituto.AtualizaMovimentacaoAsync(result.Text.ToString(), Boolean.TrueString, App.UserLogged.Id.ToString(), Boolean.FalseString);
+                        Instituto.AtualizaMovimentacaoAsync(result.Text, Boolean.TrueString, App.UserLogged.Id.ToString(), Boolean.FalseString);
                         Instituto.AtualizaMovimentacaoCompleted += Instituto_AtualizaMovimentacaoCompleted;
                     };
 
@@ -372,7 +372,7 @@ namespace TelvoZo.Droid
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(Default)));
+                Detail = new NavigationPage(new Default());
                 IsPresented = false;
 
                 IsBusy = false;

@@ -32,7 +32,7 @@ namespace TelvoZo.Droid
             else
             {
                 newWidth = width;
-                float sizeFactor = (float)originalWidth / (float)width;
+                float sizeFactor = originalWidth / width;
                 newHeight = originalHeight / sizeFactor;
             }
 
