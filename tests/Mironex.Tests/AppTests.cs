@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using AndroidHUD;
+using CyriFen.Enums;
 using TelvoZo.Droid;
 using Xunit;
 
@@ -47,21 +48,21 @@ namespace Mironex.Tests
         public void Coleta_PeloMenuEPeloBotao()
         {
             EscanearPeloMenuEPeloBotao("coletor", "Coleta", "btnColeta", "OS-COLETA");
-            AssertMovimentos("OS-COLETA", false, 1, 1);
+            AssertMovimentos("OS-COLETA", false, ETipoOperacao.Coleta, ETipoMovimento.EntradaEstoque);
         }
 
         [Fact]
         public void BaixaDeContaminado_PeloMenuEPeloBotao()
         {
             EscanearPeloMenuEPeloBotao("coletor", "Baixar Contaminado", "btnContaminado", "OS-CONTAMINADO");
-            AssertMovimentos("OS-CONTAMINADO", true, 1, 2);
+            AssertMovimentos("OS-CONTAMINADO", true, ETipoOperacao.Coleta, ETipoMovimento.SaidaEstoque);
         }
 
         [Fact]
         public void Venda_PeloMenuEPeloBotao()
         {
             EscanearPeloMenuEPeloBotao("vendedor", "Venda", "btnVenda", "OS-VENDA");
-            AssertMovimentos("OS-VENDA", false, 2, 2);
+            AssertMovimentos("OS-VENDA", false, ETipoOperacao.Venda, ETipoMovimento.SaidaEstoque);
         }
 
         [Fact]
@@ -188,11 +189,11 @@ namespace Mironex.Tests
             Assert.Contains("registrada com sucesso", saida.Apos("scan " + qr, 2));
         }
 
-        static void AssertMovimentos(string os, bool contaminado, int operacao, int movimento)
+        static void AssertMovimentos(string os, bool contaminado, ETipoOperacao operacao, ETipoMovimento movimento)
         {
             DataRow[] movimentos = Banco.Select("SELECT * FROM movimentacao_estoque WHERE numero_os = '" + os + "'").Rows.Cast<DataRow>().ToArray();
             Assert.Equal(2, movimentos.Length);
-            Assert.All(movimentos, m => Assert.Equal(new object[] { 1, 300, contaminado, operacao, movimento },
+            Assert.All(movimentos, m => Assert.Equal(new object[] { 1, 300, contaminado, (int)operacao, (int)movimento },
                 new[] { m["id_filial"], m["id_peca"], m["is_contaminado"], m["id_tipo_operacao"], m["id_tipo_movimento"] }));
         }
     }
